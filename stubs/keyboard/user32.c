@@ -1,7 +1,6 @@
 /* Stand-in for the Windows keyboard and its hook (user32.dll): one low-level keyboard hook, the
    toggle state of Caps, Num and Scroll Lock, and PressKey, which plays a key press through the
-   chain of installed hooks as Windows does, newest first. Built with gcc under the DLL's own file
-   name. */
+   installed hook as Windows does. Built with gcc under the DLL's own file name. */
 #include <stdint.h>
 #include <time.h>
 
@@ -10,7 +9,7 @@
 #define VK_CAPITAL 20
 #define VK_NUMLOCK 144
 #define VK_SCROLL 145
-#define MAX_HOOKS 8
+#define HOOK_HANDLE 1
 
 typedef int (*HOOKPROC)(int nCode, int wParam, void *lParam);
 
@@ -23,41 +22,29 @@ typedef struct
     uintptr_t dwExtraInfo;
 } KBDLLHOOKSTRUCT;
 
-/* A hook's handle is its slot + 1; a higher slot is newer. */
-static HOOKPROC hooks[MAX_HOOKS];
+static HOOKPROC hookProc;
 static int capsLock, numLock, scrollLock;
 
+/* One low-level keyboard hook at a time; its handle is HOOK_HANDLE. */
 int SetWindowsHookEx(int idHook, HOOKPROC lpfn, void *hMod, int dwThreadId)
 {
-    if (idHook != WH_KEYBOARD_LL || lpfn == 0)
+    if (idHook != WH_KEYBOARD_LL || lpfn == 0 || hookProc != 0)
         return 0;
-    for (int slot = 0; slot < MAX_HOOKS; slot++)
-    {
-        if (hooks[slot] == 0)
-        {
-            hooks[slot] = lpfn;
-            return slot + 1;
-        }
-    }
-    return 0;
+    hookProc = lpfn;
+    return HOOK_HANDLE;
 }
 
 int UnhookWindowsHookEx(int hhk)
 {
-    if (hhk < 1 || hhk > MAX_HOOKS || hooks[hhk - 1] == 0)
+    if (hhk != HOOK_HANDLE || hookProc == 0)
         return 0;
-    hooks[hhk - 1] = 0;
+    hookProc = 0;
     return 1;
 }
 
-/* Calls the next older hook of the chain, below the slot of hhk. */
+/* No other hook is installed. */
 int CallNextHookEx(int hhk, int nCode, int wParam, void *lParam)
 {
-    for (int slot = hhk - 2; slot >= 0 && slot < MAX_HOOKS; slot--)
-    {
-        if (hooks[slot] != 0)
-            return hooks[slot](nCode, wParam, lParam);
-    }
     return 0;
 }
 
@@ -84,7 +71,8 @@ void PressKey(int vkCode, int scanCode, int flags)
 {
     KBDLLHOOKSTRUCT key = { vkCode, scanCode, flags, (int32_t)clock(), 0 };
     int *state = toggle(vkCode);
-    CallNextHookEx(MAX_HOOKS + 1, 0, WM_KEYDOWN, &key);
+    if (hookProc != 0)
+        hookProc(0, WM_KEYDOWN, &key);
     if (state)
         *state = !*state;
 }
