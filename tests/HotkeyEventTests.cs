@@ -32,6 +32,13 @@ namespace Tests
             return new EventPlugin();
         }
 
+        private void Register(EventPlugin plugin, string sEvent)
+        {
+            Assert.Equal(enReturnCode.eSuccess, plugin.Register(sEvent, enEventType.eHardwareEvent, Handler));
+            // A hotkey comes after registration, once the event's thread waits on its object.
+            Thread.Sleep(200);
+        }
+
         // As the monitor does: the data value (or none), then the event's wait object.
         private static void Signal(string sEvent, int? iData)
         {
@@ -49,7 +56,7 @@ namespace Tests
         public void SignalledEventReachesHandlerWithRegistryData()
         {
             EventPlugin plugin = NewPlugin();
-            Assert.Equal(enReturnCode.eSuccess, plugin.Register("Hotkey.Volume", enEventType.eHardwareEvent, Handler));
+            Register(plugin, "Hotkey.Volume");
             Signal("Hotkey.Volume", 7);
             Assert.True(m_called.WaitOne(5000));
             Signal("Hotkey.Volume", null);
@@ -64,13 +71,45 @@ namespace Tests
         public void RepeatWithin500msIsSuppressedUnlessAllowed(string sEvent, int iExpected)
         {
             EventPlugin plugin = NewPlugin();
-            plugin.Register(sEvent, enEventType.eHardwareEvent, Handler);
+            Register(plugin, sEvent);
             Signal(sEvent, 1);
             Assert.True(m_called.WaitOne(5000));
             Signal(sEvent, 2);
             m_called.WaitOne(300);
             plugin.Unregister(sEvent);
             Assert.Equal(iExpected, m_calls.Count);
+        }
+
+        // The plug-in's log, built in a fresh domain as in a newly loaded plug-in.
+        [Theory]
+        [InlineData("File", "LogListenerTrace,LogListenerFile")]
+        [InlineData("Event", "LogListenerTrace,LogListenerEvent")]
+        [InlineData(null, "LogListenerTrace,LogListenerEvent")]
+        public void LoggingTypePolicyChoosesFileOrEventLog(string sPolicy, string sExpected)
+        {
+            using (RegistryKey rKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\MellaDor\IXVEVO Hotkey Support"))
+            {
+                if (sPolicy == null)
+                    rKey.DeleteValue("LoggingType", false);
+                else
+                    rKey.SetValue("LoggingType", sPolicy);
+            }
+            AppDomain domain = AppDomain.CreateDomain("plug-in", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(ListListeners);
+                Assert.Equal(sExpected, domain.GetData("listeners"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\MellaDor\IXVEVO Hotkey Support").DeleteValue("LoggingType", false);
+            }
+        }
+
+        private static void ListListeners()
+        {
+            AppDomain.CurrentDomain.SetData("listeners", string.Join(",", CaslHotkey.Global.log.Listeners.Select(l => l.GetType().Name)));
         }
 
         [Fact]
@@ -117,7 +156,7 @@ namespace Tests
         {
             EventPlugin plugin = NewPlugin();
             Assert.Equal(enReturnCode.eUnknownErrOccurred, plugin.Unregister("Hotkey.Brightness"));
-            plugin.Register("Hotkey.Brightness", enEventType.eHardwareEvent, Handler);
+            Register(plugin, "Hotkey.Brightness");
             Assert.Equal(enReturnCode.eSuccess, plugin.Unregister("Hotkey.Brightness"));
             using (EventWaitHandle ewh = new EventWaitHandle(false, EventResetMode.ManualReset, @"Global\{3569DBE5-FA4F-4E7E-96EC-540202073739}Hotkey.Brightness." + Process.GetCurrentProcess().SessionId))
                 ewh.Set();

@@ -67,6 +67,8 @@ namespace HotkeyExample
             }
             else
             {
+                // A hotkey comes after registration, once the event's thread waits on its object.
+                Thread.Sleep(200);
                 Registry.LocalMachine.CreateSubKey(DataKey).SetValue(sEvent, Number(args[iArg + 1]), RegistryValueKind.DWord);
                 string sWaitObject = WaitObjectPrefix + sEvent + "." + Process.GetCurrentProcess().SessionId;
                 EventWaitHandle.OpenExisting(sWaitObject).Set();
