@@ -2,6 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Resources;
+using System.Xml.Linq;
 using System.Threading;
 using HandlersStrings;
 using MelveVik;
@@ -51,6 +53,18 @@ namespace Tests
         {
             string sCpu = File.ReadLines("/proc/cpuinfo").First(l => l.StartsWith("model name"));
             Assert.Contains("Processor Name |" + sCpu.Substring(sCpu.IndexOf(':') + 1).Trim(), Rows(sXml));
+        }
+
+        [Fact]
+        public void StartupUriNamesACompiledPage()
+        {
+            string sAppXaml = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "005_MelveVik", "src", "app.xaml");
+            string sStartupUri = (string)XElement.Load(sAppXaml).Attribute("StartupUri");
+            using (ResourceReader reader = new ResourceReader(typeof(mySysInfo).Assembly.GetManifestResourceStream("MelveVik.g.resources")))
+            {
+                string[] pages = reader.Cast<System.Collections.DictionaryEntry>().Select(entry => (string)entry.Key).ToArray();
+                Assert.Contains(Path.ChangeExtension(sStartupUri, ".baml").ToLowerInvariant(), pages);
+            }
         }
 
         [Fact]
