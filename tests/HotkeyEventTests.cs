@@ -65,6 +65,25 @@ namespace Tests
             Assert.Equal(new[] { "Hotkey.Volume=7", "Hotkey.Volume=none" }, m_calls);
         }
 
+        [Fact]
+        public void HandlerThatThrowsStillGetsLaterEvents()
+        {
+            EventPlugin plugin = NewPlugin();
+            Assert.Equal(enReturnCode.eSuccess, plugin.Register("Hotkey.Volume", enEventType.eHardwareEvent, (name, e) =>
+            {
+                Handler(name, e);
+                if (m_calls.Count == 1)
+                    throw new InvalidOperationException("first call");
+            }));
+            Thread.Sleep(200);
+            Signal("Hotkey.Volume", 1);
+            Assert.True(m_called.WaitOne(5000));
+            Signal("Hotkey.Volume", 2);
+            Assert.True(m_called.WaitOne(5000));
+            plugin.Unregister("Hotkey.Volume");
+            Assert.Equal(new[] { "Hotkey.Volume=1", "Hotkey.Volume=2" }, m_calls);
+        }
+
         [Theory]
         [InlineData("Hotkey.QuickLock", 1)]
         [InlineData("Hotkey.Volume", 2)]

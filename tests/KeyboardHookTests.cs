@@ -12,6 +12,7 @@ namespace Tests
     public class KeyboardHookTests
     {
         const int VK_CAPITAL = 20;
+        const int VK_SCROLL = 145;
         const int LLKHF_EXTENDED = 0x01;
 
         [DllImport("user32.dll")] static extern void PressKey(int vkCode, int scanCode, int flags);
@@ -21,6 +22,7 @@ namespace Tests
         // One plug-in for all: the hook procedure is kept in one static field of KeyboardHook.
         static readonly EventPlugin Plugin = new EventPlugin();
         readonly List<string> m_calls = new List<string>();
+        bool m_bThrow;
 
         private void Register(params string[] events)
         {
@@ -29,7 +31,12 @@ namespace Tests
             try
             {
                 foreach (string sEvent in events)
-                    Assert.Equal(enReturnCode.eSuccess, Plugin.Register(sEvent, enEventType.eHardwareEvent, (name, e) => m_calls.Add(name + "=" + e.data)));
+                    Assert.Equal(enReturnCode.eSuccess, Plugin.Register(sEvent, enEventType.eHardwareEvent, (name, e) =>
+                    {
+                        m_calls.Add(name + "=" + e.data);
+                        if (m_bThrow && m_calls.Count == 1)
+                            throw new InvalidOperationException("first call");
+                    }));
             }
             finally
             {
@@ -53,6 +60,17 @@ namespace Tests
             PressKey(VK_CAPITAL, 0x3A, 0);
             Unregister("Hotkey.CapsLock");
             Assert.Equal(new[] { "Hotkey.CapsLock=" + iState, "Hotkey.CapsLock=" + (1 - iState) }, m_calls);
+        }
+
+        [Fact]
+        public void HandlerThatThrowsStillGetsLaterKeys()
+        {
+            Register("Hotkey.ScrollLock");
+            m_bThrow = true;
+            PressKey(VK_SCROLL, 0x46, 0);
+            PressKey(VK_SCROLL, 0x46, 0);
+            Unregister("Hotkey.ScrollLock");
+            Assert.Equal(2, m_calls.Count);
         }
 
         [Fact]

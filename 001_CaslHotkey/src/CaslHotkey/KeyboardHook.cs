@@ -249,7 +249,9 @@ namespace CaslHotkey
             catch (System.ComponentModel.Win32Exception e)
             {
                 Global.log.Error("Exception: " + e.Message);
-                // Do not rethrow
+                // Rethrown only when the caller asked for exceptions
+                if (ThrowExceptions)
+                    throw;
             }
             Global.log.TraceOut();
         }
@@ -543,8 +545,10 @@ namespace CaslHotkey
                 byte low = (byte)(iKeyData & 0xFF);
                 byte high = (byte)((iKeyData >> 8) & 0xFF);
                 // On pre-Vista systems the low byte is divided by the high byte and expressed as a
-                // percentage. For example, low 40 and high 100 gives 40.
-                iDataOut = (uint)(((float)low / (float)high) * 100.0);
+                // percentage. For example, low 40 and high 100 gives 40. A high byte of 0, as from
+                // a scan-code key, leaves the raw key data.
+                if (high != 0)
+                    iDataOut = (uint)(((float)low / (float)high) * 100.0);
             }
             Global.log.TraceOut("Completed with iDataOut: {0}", iDataOut);
             return iDataOut;
@@ -593,7 +597,14 @@ namespace CaslHotkey
                     if (eRetCode == hpCasl.enReturnCode.SUCCESS)
                     {
                         args.data = iData;
-                        eventDetails.caslEventHandler(sEventName, args);
+                        try
+                        {
+                            eventDetails.caslEventHandler(sEventName, args);
+                        }
+                        catch (Exception ex)
+                        {
+                            Global.log.Error("Exception from handler of '{0}' event: {1}", sEventName, ex.Message);
+                        }
                     }
                 }
             }
@@ -687,7 +698,7 @@ namespace CaslHotkey
 
             bool bNumlockOn = (iData == 1) ? false : true;
 
-            Global.log.Verbose("HandleNumLock", ("NUM LOCK is " + (bNumlockOn ? "ON" : "OFF")));
+            Global.log.Verbose("NUM LOCK is " + (bNumlockOn ? "ON" : "OFF"));
             InvokeCASLEventHandler("Hotkey.NumLock", iData);
             Global.log.TraceOut();
         }

@@ -72,6 +72,7 @@ namespace CaslHotkey
                     try { hotkeyEventNameList.AddRange(sDetectedEventNames.Split(',')); }
                     catch { sDetectedEventNames = null; }
                 }
+                rKey.Close();
             }
 
             // If either or both were not found, add the default values...
@@ -151,8 +152,7 @@ namespace CaslHotkey
 
             try
             {
-                RegistryKey rKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\MellaDor\IXVEVO Hotkey Support", false);
-
+                using (RegistryKey rKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\MellaDor\IXVEVO Hotkey Support", false))
                 if (rKey != null)
                 {
                     // A value that is not a DWORD makes the cast throw, which the catch treats as
@@ -361,7 +361,7 @@ namespace CaslHotkey
                                         Global.log.Error("Exception: " + ex.Message);
                                 }
                         }
-
+                        rKey.Close();
                 }
                 Global.log.TraceOut("Exited, result: " + bRet.ToString());
                 return bRet;
@@ -460,9 +460,15 @@ namespace CaslHotkey
                             }
 
                             // The handler runs on this background thread; an exception from it
-                            // ends the loop through the catch below and no further events are
-                            // delivered for this name.
-                            caslEventHandler(EventName, evArgs);
+                            // is logged and the loop goes on waiting for the next event.
+                            try
+                            {
+                                caslEventHandler(EventName, evArgs);
+                            }
+                            catch (Exception ex)
+                            {
+                                Global.log.Error("Exception from handler: " + ex.Message + " EventName: " + ((String.IsNullOrEmpty(EventName)) ? "<EMPTY>" : EventName));
+                            }
                         }
                     }
                 }
