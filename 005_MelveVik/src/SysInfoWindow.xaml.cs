@@ -33,7 +33,7 @@ namespace MelveVik
             // Runs on Loaded because ActualWidth is 0 before layout. Column 0 gets 48 px over its
             // measured width, for example 120 becomes 168. Column 1 fills the rest less 8 px.
             gv.Columns[0].Width = gv.Columns[0].ActualWidth + 32 + 16;
-            gv.Columns[1].Width = lv.ActualWidth - gv.Columns[0].ActualWidth - 8;
+            gv.Columns[1].Width = lv.ActualWidth - gv.Columns[0].Width - 8;
         }
 
         private void Advanced_Click(object sender, RoutedEventArgs e)

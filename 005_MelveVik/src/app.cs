@@ -14,11 +14,14 @@ namespace MelveVik
     public partial class App : Application
     {
         /// <summary>
-        /// Raised only when a referenced assembly cannot be found. The message box blocks until
-        /// dismissed, then Environment.Exit ends the process, so the null return is never reached.
+        /// Raised when an assembly cannot be found. A satellite resource assembly is optional, so
+        /// it is left unresolved and the neutral resources are used. For any other, the message
+        /// box blocks until dismissed, then Environment.Exit ends the process.
         /// </summary>
         private System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
+            if (new System.Reflection.AssemblyName(args.Name).Name.EndsWith(".resources"))
+                return null;
             MessageBox.Show(string.Concat("Cannot load assembly:\r\n", args.Name, "\r\n\r\nPlease reinstall the HP Software Framework.\r\n", "The application will now exit."), "hpCaslClient (" + Process.GetCurrentProcess().MainModule.ModuleName + ")");
             Environment.Exit(1);
             return null;
