@@ -44,7 +44,7 @@ namespace Tests
             return (T)typeof(CFileValidtorForm).GetField(sField, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
-        // Puts the list's path in the box (unless null), leaves it and clicks Update; gives the
+        // Puts the list's path in the box (unless null; "" clears it), leaves it and clicks Update; gives the
         // grid's rows as File|Status|SignFile and the SoftPaq labels.
         private static string[] Update(string sList, out string sSoftPaq)
         {
@@ -101,11 +101,13 @@ namespace Tests
             }, rows);
         }
 
-        [Fact]
-        public void UpdateWithoutChosenFileUsesEmbeddedList()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("")]
+        public void UpdateWithoutChosenFileUsesEmbeddedList(string sList)
         {
             string sSoftPaq;
-            string[] rows = Update(null, out sSoftPaq);
+            string[] rows = Update(sList, out sSoftPaq);
             Assert.Equal("1|IXVEVO Hotkey Support|1.0.0.0", sSoftPaq);
             Assert.Contains("CaslHotkey.dll|File Doesn't exist|HPSigned Not found", rows);
             Assert.Equal(5, rows.Length);

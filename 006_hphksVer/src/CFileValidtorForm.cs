@@ -26,8 +26,8 @@ namespace hphksVer
         private DataSet m_dsResults = new DataSet("DataSet");
 
         /// <summary>
-        /// Null means the embedded file list is used. It is set by the browse dialog or when focus
-        /// leaves the text box.
+        /// Null or empty means the embedded file list is used. It is set by the browse dialog or
+        /// when focus leaves the text box.
         /// </summary>
         private string m_sSelectedFile; 
         private string m_sSoftPaqNumber;
@@ -183,7 +183,7 @@ namespace hphksVer
         /// </summary>
         private void ProcessValidate()
         {
-            if (m_sSelectedFile == null)
+            if (String.IsNullOrEmpty(m_sSelectedFile))
             {
                 try
                 {
@@ -421,9 +421,10 @@ namespace hphksVer
                         sHpSignResult = "HPSigned Not found";
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // there are many runtime exceptions we'll ignore.
+                    // The check could not be made; the signature column says why.
+                    sHpSignResult = "Exception: " + ex.Message;
                 }
             }
             else
@@ -481,6 +482,7 @@ namespace hphksVer
                     // Hashes the whole stream from its current position, which is the start for a
                     // new stream.
                     byte[] hash = md5.ComputeHash(oFs);
+                    oFs.Close();
 
                     // The expected value may carry a "0x" prefix. Two hex characters make one
                     // byte, e.g. "0x0a1b" gives the bytes 0x0a and 0x1b. An odd trailing character
@@ -492,7 +494,11 @@ namespace hphksVer
                         var bval = "0x" + sMd5.Substring(i * 2, 2);
                         Md5Hex[i] = Convert.ToByte(bval, 16);
                     }
-                    // Compares as many bytes as the expected value supplies.
+                    // An expected value of another length than the hash is a mismatch.
+                    if (Md5Hex.Length != hash.Length)
+                    {
+                        sStatus = "Md5 mismatch";
+                    }
                     for (int i = 0; i < Md5Hex.Length; i++)
                     {
                         if (Md5Hex[i] != hash[i])
@@ -514,7 +520,7 @@ namespace hphksVer
                     //Now check if we're looking for the hpqwmiex service and see if it has started
                     if (sTargetFile.Contains("hpqwmiex.exe"))
                     {
-                        System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController("hpqwmiex");
+                        using (System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController("hpqwmiex"))
                         if (sc != null)
                         {
                             System.ServiceProcess.ServiceControllerStatus scs;
@@ -618,9 +624,8 @@ namespace hphksVer
         }
 
         /// <summary>
-        /// Header values are concatenated without escaping. A value containing '&lt;' or '&amp;'
-        /// makes LoadXml fail, the message is shown and an empty document is returned. Values not
-        /// read yet give empty elements.
+        /// Header values are escaped for XML. If LoadXml still fails, the message is shown and an
+        /// empty document is returned. Values not read yet give empty elements.
         /// </summary>
         private XmlDocument CreateOuputStub()
         {
@@ -631,9 +636,9 @@ namespace hphksVer
                 string sXmlPath = "<?xml version=\"1.0\" standalone=\"yes\"?>";
                 sXmlPath += "<FileList>";
                 sXmlPath += "<Softpaq>";
-                sXmlPath += "<Number>" + m_sSoftPaqNumber + "</Number>";
-                sXmlPath += "<Name>" + m_sSoftPaqName + "</Name>";
-                sXmlPath += "<Version>" + m_sSoftPaqVersion + "</Version>";
+                sXmlPath += "<Number>" + System.Security.SecurityElement.Escape(m_sSoftPaqNumber) + "</Number>";
+                sXmlPath += "<Name>" + System.Security.SecurityElement.Escape(m_sSoftPaqName) + "</Name>";
+                sXmlPath += "<Version>" + System.Security.SecurityElement.Escape(m_sSoftPaqVersion) + "</Version>";
                 sXmlPath += "</Softpaq>";
                 sXmlPath += "</FileList>";
 
@@ -710,7 +715,7 @@ namespace hphksVer
 
         /// <summary>
         /// The typed path takes effect only when focus leaves the box. Clearing it sets an empty
-        /// string, not null, so the embedded list is not used again.
+        /// string, so the embedded list is used again.
         /// </summary>
         private void tbInputFile_Leave(object sender, EventArgs e)
         {
