@@ -40,6 +40,7 @@ namespace hphkServiceInstallHelper
                 if (key != null)
                 {
                     key.SetValue("Flags", flags, RegistryValueKind.DWord);
+                    key.Close();
                 }
 
                 // The command goes under a numbered subkey of RunOnceEx, beside the Flags value
@@ -48,6 +49,7 @@ namespace hphkServiceInstallHelper
                 if (key != null)
                 {
                     key.SetValue("Command", DelCmd, RegistryValueKind.String);
+                    key.Close();
                 }
                 
             }
