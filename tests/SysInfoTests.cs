@@ -58,7 +58,7 @@ namespace Tests
         [Fact]
         public void StartupUriNamesACompiledPage()
         {
-            string sAppXaml = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "005_MelveVik", "src", "app.xaml");
+            string sAppXaml = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "MelveVik", "app.xaml");
             string sStartupUri = (string)XElement.Load(sAppXaml).Attribute("StartupUri");
             using (ResourceReader reader = new ResourceReader(typeof(mySysInfo).Assembly.GetManifestResourceStream("MelveVik.g.resources")))
             {
