@@ -29,7 +29,7 @@ namespace CaslHotkey
             Level level = Level.Verbose;
 
             log = new hpLog();
-            if ((log) != null)
+            if (log != null)
             {
                 log.Listeners.Add(new LogListenerTrace(level));
 
@@ -60,7 +60,7 @@ namespace CaslHotkey
 
         private static string PolicyCheck()
         {
-            string Policies = Properties.Resources.Policies.ToString();
+            string Policies = Properties.Resources.Policies;
             string PolicyName = string.Empty;
             string PolicyValue = string.Empty;
             // Event logging is the default; only a policy value of exactly "File" keeps file

@@ -205,7 +205,7 @@ namespace CaslHotkey
 
             enReturnCode eRetCode = enReturnCode.eSuccess;
 
-            if (!(IsEventSupported(eventName)) || (System.Object)onEventHandler == null)
+            if (!(IsEventSupported(eventName)) || onEventHandler == null)
                 eRetCode = enReturnCode.eInvalidArg;
 
             if (eRetCode == enReturnCode.eSuccess)
@@ -372,9 +372,8 @@ namespace CaslHotkey
         private object ProcessData(string EventName, UInt32 Data)
         {
                 Global.log.TraceIn();
-                object retData = (object)Data;
                 Global.log.TraceOut();
-                return retData;
+                return Data;
         }
 
         //
@@ -449,14 +448,14 @@ namespace CaslHotkey
                         {
                             Global.log.Verbose("signalEvent is TRUE, EventName: " + ((String.IsNullOrEmpty(EventName)) ? "<EMPTY>" : EventName));
                             CaslEventArgs evArgs = new CaslEventArgs();
-                            UInt32 temp;
+                            UInt32 data;
 
                             // When the registry has no data value for this event, subscribers
                             // still get the event with evArgs.data left at its default.
-                            if (GetData(EventName, out temp))
+                            if (GetData(EventName, out data))
                             {
-                                Global.log.Verbose("Data: " + temp.ToString() + ", EventName: " + ((String.IsNullOrEmpty(EventName)) ? "<EMPTY>" : EventName));
-                                evArgs.data = (System.Object)ProcessData(EventName, temp);
+                                Global.log.Verbose("Data: " + data.ToString() + ", EventName: " + ((String.IsNullOrEmpty(EventName)) ? "<EMPTY>" : EventName));
+                                evArgs.data = ProcessData(EventName, data);
                             }
 
                             // The handler runs on this background thread; an exception from it
