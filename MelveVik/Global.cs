@@ -81,7 +81,7 @@ namespace MelveVik
             string LoggingType = "Event";
 
             // The policy root comes from the Policies resource string.
-            Policy myPolicy = new Policy(Properties.Resources.Policies.ToString());
+            Policy myPolicy = new Policy(Properties.Resources.Policies);
             PolicyName = "LoggingType";
             enPolicyType PolicyType = enPolicyType.Folder;
             enPolicyReturnCode PolicyReturnCode = enPolicyReturnCode.NotFound;

@@ -61,7 +61,7 @@ namespace MelveVik
                     XmlNodeType nType = rXmlReader.NodeType;
                     if (nType == XmlNodeType.Element)
                     {
-                        if ("KBC_REVISION" == rXmlReader.Name.ToString())
+                        if ("KBC_REVISION" == rXmlReader.Name)
                         {
                             // Only a CDATA node directly after the start tag is taken.
                             // <PRODUCT_NAME><![CDATA[x]]></PRODUCT_NAME> sets the value; plain
@@ -70,55 +70,55 @@ namespace MelveVik
                             rXmlReader.Read();
                             if (XmlNodeType.CDATA == rXmlReader.NodeType)
                             {
-                                KBCRevisionValue = rXmlReader.Value.ToString();
+                                KBCRevisionValue = rXmlReader.Value;
                             }
                         }
-                        else if ("PRODUCT_NAME" == rXmlReader.Name.ToString())
+                        else if ("PRODUCT_NAME" == rXmlReader.Name)
                         {
                             rXmlReader.Read();
                             if (XmlNodeType.CDATA == rXmlReader.NodeType)
                             {
-                                ProductNameValue = rXmlReader.Value.ToString();
+                                ProductNameValue = rXmlReader.Value;
                             }
                         }
-                        else if ("RELEASE_DATE" == rXmlReader.Name.ToString())
+                        else if ("RELEASE_DATE" == rXmlReader.Name)
                         {
                             rXmlReader.Read();
                             if (XmlNodeType.CDATA == rXmlReader.NodeType)
                             {
-                                BIOSReleaseDateValue = rXmlReader.Value.ToString();
+                                BIOSReleaseDateValue = rXmlReader.Value;
                             }
                         }
-                        else if ("SERIAL_NUMBER" == rXmlReader.Name.ToString())
+                        else if ("SERIAL_NUMBER" == rXmlReader.Name)
                         {
                             rXmlReader.Read();
                             if (XmlNodeType.CDATA == rXmlReader.NodeType)
                             {
-                                SerialNumberValue = rXmlReader.Value.ToString();
+                                SerialNumberValue = rXmlReader.Value;
                             }
                         }
-                        else if ("BIOS_VERSION" == rXmlReader.Name.ToString())
+                        else if ("BIOS_VERSION" == rXmlReader.Name)
                         {
                             rXmlReader.Read();
                             if (XmlNodeType.CDATA == rXmlReader.NodeType)
                             {
-                                BIOSVersionValue = rXmlReader.Value.ToString();
+                                BIOSVersionValue = rXmlReader.Value;
                             }
                         }
-                        else if ("PROCESSOR_NAME" == rXmlReader.Name.ToString())
+                        else if ("PROCESSOR_NAME" == rXmlReader.Name)
                         {
                             rXmlReader.Read();
                             if (XmlNodeType.CDATA == rXmlReader.NodeType)
                             {
-                                ProcessorNameValue = rXmlReader.Value.ToString();
+                                ProcessorNameValue = rXmlReader.Value;
                             }
                         }
-                        else if ("TOTAL_MEMORY" == rXmlReader.Name.ToString())
+                        else if ("TOTAL_MEMORY" == rXmlReader.Name)
                         {
                             rXmlReader.Read();
                             if (XmlNodeType.CDATA == rXmlReader.NodeType)
                             {
-                                TotalMemoryValue = rXmlReader.Value.ToString();
+                                TotalMemoryValue = rXmlReader.Value;
                             }
                         }
                     }

@@ -33,7 +33,7 @@ namespace MelveVik
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
                 Process currentProcess = Process.GetCurrentProcess();
 
-                bool areWeAlreadyRunningDifferentSession = false;
+                bool areWeAlreadyRunningSameSession = false;
 
                 Process[] myProcesses = Process.GetProcessesByName(currentProcess.ProcessName);
                 if (myProcesses.Length > 1)
@@ -44,13 +44,13 @@ namespace MelveVik
                         // copies running in other users' sessions do not stop this one.
                         if (proc.SessionId == currentProcess.SessionId && proc.Id != currentProcess.Id)
                         {
-                            areWeAlreadyRunningDifferentSession = true;
+                            areWeAlreadyRunningSameSession = true;
                             break;
                         }
                     }
 
                     // If another instance is already running in our session, quit
-                    if (areWeAlreadyRunningDifferentSession)
+                    if (areWeAlreadyRunningSameSession)
                     {
                         Application.Current.Shutdown();
                     }
