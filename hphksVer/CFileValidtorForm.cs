@@ -92,20 +92,8 @@ namespace hphksVer
         {
             get
             {
-                bool Is32 = false;
-
-                if (IntPtr.Size == 4)
-                {
-                    Is32 = true;
-                }
-                else
-                {
-                    Is32 = false;
-                }
-
-                return Is32;
+                return IntPtr.Size == 4;
             }
-           
         }
 
         public CFileValidtorForm()
@@ -116,7 +104,7 @@ namespace hphksVer
             this.SizeGripStyle = SizeGripStyle.Show;
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void CFileValidtorForm_Load(object sender, EventArgs e)
         {
         }
 
@@ -633,16 +621,16 @@ namespace hphksVer
 
             try
             {
-                string sXmlPath = "<?xml version=\"1.0\" standalone=\"yes\"?>";
-                sXmlPath += "<FileList>";
-                sXmlPath += "<Softpaq>";
-                sXmlPath += "<Number>" + System.Security.SecurityElement.Escape(m_sSoftPaqNumber) + "</Number>";
-                sXmlPath += "<Name>" + System.Security.SecurityElement.Escape(m_sSoftPaqName) + "</Name>";
-                sXmlPath += "<Version>" + System.Security.SecurityElement.Escape(m_sSoftPaqVersion) + "</Version>";
-                sXmlPath += "</Softpaq>";
-                sXmlPath += "</FileList>";
+                string sXml = "<?xml version=\"1.0\" standalone=\"yes\"?>";
+                sXml += "<FileList>";
+                sXml += "<Softpaq>";
+                sXml += "<Number>" + System.Security.SecurityElement.Escape(m_sSoftPaqNumber) + "</Number>";
+                sXml += "<Name>" + System.Security.SecurityElement.Escape(m_sSoftPaqName) + "</Name>";
+                sXml += "<Version>" + System.Security.SecurityElement.Escape(m_sSoftPaqVersion) + "</Version>";
+                sXml += "</Softpaq>";
+                sXml += "</FileList>";
 
-                xd.LoadXml(sXmlPath);
+                xd.LoadXml(sXml);
             }
             catch (Exception e)
             {
@@ -940,7 +928,7 @@ namespace hphksVer
             this.ShowIcon = false;
             this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
             this.Text = "IXVEVO Signature Validator";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.CFileValidtorForm_Load);
             this.gbFiles.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.dgvResults)).EndInit();
             this.gbInput.ResumeLayout(false);
